@@ -26,7 +26,7 @@ public sealed class CapsuleCollider : Collider {
     public int direction { get; set; } = 1;
 }
 
-public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
 public struct RaycastHit {
     public Vector3 point, normal;

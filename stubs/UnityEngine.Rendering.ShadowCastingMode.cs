@@ -1,4 +1,4 @@
 // Stand-in for the Unity engine's UnityEngine.Rendering namespace: the renderer's shadow mode.
 namespace UnityEngine.Rendering;
 
-public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+public enum ShadowCastingMode { Off, On }

@@ -48,9 +48,9 @@ public sealed class Material(Shader shader) : Object {
     public void EnableKeyword(string keyword) => keywords.Add(keyword);
 }
 
-public enum LightType { Spot, Directional, Point }
+public enum LightType { Spot, Point }
 
-public enum LightShadows { None, Hard, Soft }
+public enum LightShadows { None }
 
 public sealed class Light : Behaviour {
     public LightType type { get; set; } = LightType.Point;
