@@ -47,8 +47,9 @@ public static class Physics {
         var found = false;
         foreach (var box in Boxes(queryTriggerInteraction)) {
             // In the box's own space the ray keeps its distance parameter, so slabs give the hit.
-            var start = box.transform.InverseTransformPoint(origin) - box.center;
-            var step = box.transform.InverseTransformPoint(origin + direction) - box.transform.InverseTransformPoint(origin);
+            var local = box.transform.InverseTransformPoint(origin);
+            var start = local - box.center;
+            var step = box.transform.InverseTransformPoint(origin + direction) - local;
             float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
             var axis = 0;
             for (var i = 0; i < 3; i++) {
