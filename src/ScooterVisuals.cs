@@ -92,14 +92,14 @@ namespace ZalveRel.LootScooter
                 float radius=finish==Finish.Enamel?.15f:.145f;Vector3 half=Vector3.right*(width*.5f);
                 for(int i=0;i<10;i++)
                 {
-                    Vector3 leftA=GuardPoint(axle,Mathf.Lerp(start,end,i/10f),radius),leftB=GuardPoint(axle,Mathf.Lerp(start,end,(i+1)/10f),radius);
+                    Vector3 outerA=GuardPoint(axle,Mathf.Lerp(start,end,i/10f),radius),outerB=GuardPoint(axle,Mathf.Lerp(start,end,(i+1)/10f),radius);
                     Vector3 innerA=GuardPoint(axle,Mathf.Lerp(start,end,i/10f),radius-.013f),innerB=GuardPoint(axle,Mathf.Lerp(start,end,(i+1)/10f),radius-.013f);
-                    Quad(finish,leftA-half,leftA+half,leftB+half,leftB-half);
+                    Quad(finish,outerA-half,outerA+half,outerB+half,outerB-half);
                     Quad(finish,innerA+half,innerA-half,innerB-half,innerB+half);
-                    Quad(finish,leftA-half,leftB-half,innerB-half,innerA-half);Quad(finish,leftB+half,leftA+half,innerA+half,innerB+half);
+                    Quad(finish,outerA-half,outerB-half,innerB-half,innerA-half);Quad(finish,outerB+half,outerA+half,innerA+half,innerB+half);
                     // Only the two ends of the arc are capped.
-                    if(i==0)Quad(finish,leftA+half,leftA-half,innerA-half,innerA+half);
-                    if(i==9)Quad(finish,leftB-half,leftB+half,innerB+half,innerB-half);
+                    if(i==0)Quad(finish,outerA+half,outerA-half,innerA-half,innerA+half);
+                    if(i==9)Quad(finish,outerB-half,outerB+half,innerB+half,innerB-half);
                 }
             }
             /// <summary>
@@ -156,8 +156,8 @@ namespace ZalveRel.LootScooter
             // Any charge above zero lights at least one segment, since the value is rounded up:
             // 0.21 gives ceil(1.05) = 2 segments, and 0.2 gives 1. Only the single-segment case, a
             // charge in (0, 0.2], uses the low colour. Negative input clamps to 0.
-            int lit=Mathf.CeilToInt(Mathf.Clamp01(chargeFraction)*BatterySegments);Finish lit2=lit==1?Finish.CellLow:Finish.CellOn;
-            for(int i=0;i<cells.Length;i++)SetMaterial(cells[i],i<lit?lit2:Finish.CellOff);
+            int lit=Mathf.CeilToInt(Mathf.Clamp01(chargeFraction)*BatterySegments);Finish litFinish=lit==1?Finish.CellLow:Finish.CellOn;
+            for(int i=0;i<cells.Length;i++)SetMaterial(cells[i],i<lit?litFinish:Finish.CellOff);
             // A zero delta leaves the wheels untouched. The angle wraps into [0, 360), so a long
             // ride does not build up a large float. Both wheels share one angle about the x axis,
             // which is the axis the wheel mesh is revolved around.
