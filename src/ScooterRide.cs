@@ -186,10 +186,10 @@ sealed class ScooterRide : MonoBehaviour, IPunInstantiateMagicCallback {
         // second.
         var brake = mounted && (InputDirection(driver).z * displaySpeed < -0.2f || Mathf.Abs(previousSpeed) - Mathf.Abs(displaySpeed) > 2.8f * delta);
         previousSpeed = displaySpeed;
-        // The distance covered this frame, divided by a 0.125 radius and converted to degrees,
+        // The distance covered this frame, divided by the wheel radius and converted to degrees,
         // gives the wheel's turn.
         visuals.SetState(mounted && battery.batteryLife > ScooterBalance.Reserve, brake,
-            ScooterBalance.ChargeFraction(battery.batteryLife), displaySpeed * delta * Mathf.Rad2Deg / 0.125f);
+            ScooterBalance.ChargeFraction(battery.batteryLife), displaySpeed * delta * Mathf.Rad2Deg / ScooterVisuals.WheelRadius);
     }
 
     float ConsumeCharge(float throttle) {
